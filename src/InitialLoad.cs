@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.SceneManagement;
-using UnityEngine.Scripting;
-using UnityEngine.UIElements;
-using UnityEngine.ResourceManagement.ResourceLocations;
 public class InitialLoad : MonoBehaviour
 {
     // 加载持久化场景

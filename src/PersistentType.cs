@@ -1,0 +1,5 @@
+public enum PersistentType
+{
+    ReadWrite,
+    DoNotPersist
+}

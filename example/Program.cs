@@ -174,7 +174,7 @@ public static class Program
         footsteps.audioSource = audio;
         footsteps.footstepClip = new AudioClip { name = "footstep" };
         player.AddComponent<DataDefinition>().persistentType = PersistentType.ReadWrite;
-        player.SendMessage("OnValidate");
+        player.SendMessage("OnValidate"); // as the editor did when the scene was saved
 
         var wave = fungus.AddComponent<PlaySpineAnimation>();
         wave.spineObject = player;

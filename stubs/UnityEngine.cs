@@ -135,7 +135,7 @@ namespace UnityEngine
         public Vector3 position;
         public Vector3 localScale = new(1, 1, 1);
         private readonly List<Transform> children = new();
-        public Transform parent { get; private set; }
+        private Transform parent;
 
         public void SetParent(Transform newParent)
         {
@@ -195,7 +195,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float realtimeSinceStartup { get; internal set; }
         public static float timeScale { get; set; } = 1;
     }
 
@@ -362,7 +361,6 @@ namespace UnityEngine
             scaledTime += seconds * Time.timeScale;
             Time.deltaTime = seconds * Time.timeScale;
             Time.time = (float)scaledTime;
-            Time.realtimeSinceStartup = (float)realTime;
 
             foreach (var c in ActiveComponents().Where(c => !c.started))
             {
@@ -399,7 +397,7 @@ namespace UnityEngine
             Input.held.Clear();
             Input.pressed.Clear();
             scaledTime = realTime = frame = 0;
-            Time.time = Time.deltaTime = Time.realtimeSinceStartup = 0;
+            Time.time = Time.deltaTime = 0;
             Time.timeScale = 1;
             Application.quitRequested = false;
             Cursor.visible = true;

@@ -120,7 +120,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogError(e.GetType().Name + ": " + e.Message);
+                Debug.LogException(e);
             }
         }
     }
@@ -203,6 +203,7 @@ namespace UnityEngine
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
+        public static void LogException(Exception exception) => LogError(exception.GetType().Name + ": " + exception.Message);
     }
 
     public enum KeyCode { A, D, E, S, W, Escape }
@@ -324,7 +325,7 @@ namespace UnityEngine
                 try { more = r.stack.Peek().MoveNext(); }
                 catch (Exception e)
                 {
-                    Debug.LogError(e.GetType().Name + ": " + e.Message);
+                    Debug.LogException(e);
                     break;
                 }
                 if (!more)

@@ -102,7 +102,7 @@ public class TrainSceneManager : MonoBehaviour
         yield return new WaitForSeconds(1f);
         
         // 2. 再进入首节车厢
-        yield return ResetToFirst(startPos);
+        yield return ResetToFirst(startPos, false);
     }
 
     void ReturnToMenu()
@@ -239,12 +239,15 @@ public class TrainSceneManager : MonoBehaviour
 
     /// <summary>
     /// Wrong answers and new games both land here: everything is unloaded and the first configured
-    /// normal car is always loaded as car 0.
+    /// normal car is always loaded as car 0. The screen fades to black first unless the caller
+    /// already did.
     /// </summary>
-    IEnumerator ResetToFirst(Vector3 pos)
+    IEnumerator ResetToFirst(Vector3 pos, bool fade = true)
     {
         if (isTransitioning) yield break;
         isTransitioning = true;
+
+        if (fade) yield return BeginFade();
 
         yield return UnloadAll();
 

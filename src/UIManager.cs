@@ -88,7 +88,8 @@ public class UIManager : MonoBehaviour
     IEnumerator PauseAfterDelay(float delay)
     {
         yield return new WaitForSecondsRealtime(delay);
-        Time.timeScale = 0f;
+        // A resume during the delay has already cleared isGamePaused, so time keeps running.
+        if (isGamePaused) Time.timeScale = 0f;
     }
 
     public void ResumeGame()

@@ -132,7 +132,7 @@ public class TrainTests : SceneTest
         var wrong = Loaded.StartsWith("A") ? forward : backward;
         player.transform.position = Vector3.zero;
         wrong.SendMessage("OnTriggerEnter2D", player);
-        Run(0.1f);
+        Run(0.7f);
         Assert.Equal("N0", Loaded);
         Assert.Equal(new[] { 0, 1, 0 }, numbers);
         Assert.Equal(target, player.transform.position);
@@ -166,6 +166,7 @@ public class TrainTests : SceneTest
         for (int i = 0; i < 20; i++)
         {
             reset.RaiseEvent();
+            Run(0.7f);
             AnswerRight();
             Assert.Equal("A0", Loaded);
         }
@@ -178,6 +179,7 @@ public class TrainTests : SceneTest
         BuildTrain(normal: Cars("N0"), abnormal: Cars("A0", "A1"));
         PlayerLoop.RunFrame(0.02f);
         reset.RaiseEvent();
+        Run(0.7f);
         // Taken, the second answer would draw and use up the abnormal car that car 2 needs.
         train.Evaluate(false, Vector3.zero);
         train.Evaluate(false, Vector3.zero);
@@ -206,6 +208,7 @@ public class TrainTests : SceneTest
         AnswerRight();
 
         reset.RaiseEvent();
+        Run(0.7f);
         Assert.Equal("N0", Loaded);
         Assert.Equal(new[] { 0, 1, 2, 0 }, numbers);
 

@@ -28,7 +28,7 @@ public class LanguageController : MonoBehaviour
     {
         // Loading must come first, because SetLanguage logs an error and returns early while
         // Language is empty.
-        LoadByLanguage();
+        LoadLanguage();
         SetLanguage();
 
         // 加载最后记录的 Toggle 名
@@ -50,7 +50,7 @@ public class LanguageController : MonoBehaviour
     }
 
     // 当游戏运行时读取存储的语言
-    private void LoadByLanguage()
+    private void LoadLanguage()
     {
         if (ES3.KeyExists("Language"))
         {
@@ -65,7 +65,7 @@ public class LanguageController : MonoBehaviour
     }
 
     // 当游戏运行时保存最新语言选择
-    private void SaveByLanguage()
+    private void SaveLanguage()
     {
         ES3.Save("Language", Language);
     }
@@ -103,7 +103,7 @@ public class LanguageController : MonoBehaviour
     public void EnglishOn()
     {
         Language = "English";
-        SaveByLanguage();
+        SaveLanguage();
         SetLanguage();
         SaveToggleState("EnglishToggle");
     }
@@ -111,7 +111,7 @@ public class LanguageController : MonoBehaviour
     public void ChineseOn()
     {
         Language = "Chinese";
-        SaveByLanguage();
+        SaveLanguage();
         SetLanguage();
         SaveToggleState("ChineseToggle");
     }
@@ -119,7 +119,7 @@ public class LanguageController : MonoBehaviour
     public void JapaneseOn()
     {
         Language = "Japanese";
-        SaveByLanguage();
+        SaveLanguage();
         SetLanguage();
         SaveToggleState("JapaneseToggle");
     }

@@ -16,7 +16,7 @@ public class FungusSaveManager : MonoBehaviour
     public List<FungusBoolEntry> boolEntries;
 
     [Header("调试选项")]
-    public bool alwaysUnlockAll = false;  // ✅ Inspector 中勾选即可强制解锁所有变量
+    public bool alwaysUnlockAll = false;  // Inspector 中勾选即可强制解锁所有变量
 
     /// <summary>
     /// Changing this prefix orphans every flag already saved under the old keys.

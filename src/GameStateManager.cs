@@ -29,7 +29,7 @@ public class GameStateManager : MonoBehaviour
         }
 
         // Saved before the load request, so a quit during loading still keeps the new number.
-        SaveSceneIndex(); // ✅ 保存
+        SaveSceneIndex();
         loadEvent.RaiseLoadRequestEvent(sceneToGo, positionToGo, true);
     }
 

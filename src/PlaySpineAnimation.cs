@@ -44,13 +44,13 @@ public class PlaySpineAnimation : Command
         Continue();
     }
 
-    // ✅ 在 Inspector 中显示不同颜色
+    // 在 Inspector 中显示不同颜色
     public override Color GetButtonColor()
     {
         return new Color32(200, 100, 100, 255);
     }
 
-    // ✅ 在 Flowchart 中显示摘要
+    // 在 Flowchart 中显示摘要
     public override string GetSummary()
     {
         string summary = spineObject != null ? "Play " + animationName : "No Spine object selected";

@@ -53,7 +53,7 @@ public class TheFungsChat : MonoBehaviour
 
     void TriggerDialogue()
     {
-        // ✅ 播放音效（如果有 AudioDefination 组件）
+        // 播放音效（如果有 AudioDefination 组件）
         var audioDef = GetComponent<AudioDefination>();
         if (audioDef != null)
         {
@@ -91,7 +91,7 @@ public class TheFungsChat : MonoBehaviour
                 interactionIcon.SetActive(true);
             }
 
-            // ✅ 撞到就触发
+            // 撞到就触发
             if (autoTrigger)
             {
                 TriggerDialogue();

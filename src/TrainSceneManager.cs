@@ -27,7 +27,7 @@ public class TrainSceneManager : MonoBehaviour
     /// </summary>
     private readonly List<bool> carIsAbnormal = new();
 
-    // 新增：记录已使用的场景，避免重复抽取（直到用完所有场景）
+    // 记录已使用的场景，避免重复抽取（直到用完所有场景）
     private readonly HashSet<AssetReference> usedNormalScenes = new();
     private readonly HashSet<AssetReference> usedAbnormalScenes = new();
 
@@ -44,7 +44,7 @@ public class TrainSceneManager : MonoBehaviour
     public Vector3 firstCarPosition;
     public Vector3 menuPosition;
 
-    // 新增：记录是否由特定事件设置了强制下一辆为到达车厢
+    // 记录是否由特定事件设置了强制下一辆为到达车厢
     private bool forceArrivalNext = false;
 
     public float fadeDuration = 0.6f;
@@ -251,7 +251,7 @@ public class TrainSceneManager : MonoBehaviour
 
         yield return UnloadAll();
 
-        // 安全检查：如果没有买车厢，直接退出
+        // 安全检查：如果没有配置普通车厢，直接退出
         if (normalCarScenes.Count == 0)
         {
             isTransitioning = false;

@@ -204,8 +204,7 @@ public class TrainSceneManager : MonoBehaviour
         {
             // The unloaded handle stays in loadedHandles; UnloadHandle later skips it only if
             // IsValid turns false after unloading.
-            var lastHandle = loadedHandles[^1];
-            yield return UnloadHandle(lastHandle);
+            yield return UnloadHandle(loadedHandles[^1]);
         }
         else
         {
